@@ -224,11 +224,10 @@ namespace MfOaBoolExpParser
 
                     // Get var value.
                     vva = VarValueAssignments.FindAssingmentByName(vt.Name);
-                    // When the literal is on the left, the variable is still passed as the first
-                    // value. For ordering operators this makes `"5" < V0` test V0 < 5, not 5 < V0.
+                    // The literal's value is passed first, so `"5" < V0` tests 5 < V0.
                     refValue = CreateTypedMdsValueFromStringLiteral(vva.ValueOrNull, slt.Value);
                     symbol.truthValue =
-                        EvaluateSingleInfixFunction(symbol.functionSymbol, vva.ValueOrNull, refValue);
+                        EvaluateSingleInfixFunction(symbol.functionSymbol, refValue, vva.ValueOrNull);
                 }
                 // left operand is a variable
                 // right operand is a variable
@@ -312,7 +311,7 @@ namespace MfOaBoolExpParser
 
 			if (refValue is TextValueMetadataSuggestion)
 			{
-				mdsValue = new TextValueMetadataSuggestion("foo", slValue, 1.0);
+				mdsValue = new TextValueMetadataSuggestion("foo", OaParserHelper.UnescapeSpecialChars(slValue), 1.0);
             }
 			else if (refValue is BooleanValueMetadataSuggestion)
 			{
@@ -338,7 +337,7 @@ namespace MfOaBoolExpParser
 				double dValue = -1.0;
 				try {
 					dValue =
-						double.Parse(slValue, CultureInfo.InvariantCulture);
+						double.Parse(slValue, NumberStyles.Float, CultureInfo.InvariantCulture);
 				} catch (Exception) {
 					throw new MfObjectAnalyzerParserException($"Bad double string literal {slValue}.");
 				}
@@ -656,10 +655,14 @@ namespace MfOaBoolExpParser
                     return false;
                 }
 
-				// Only == semantics are used: this returns true for any operator symbol when the
-				// references match, and false otherwise.
-				if (val1.ObjId.Type == val2.ObjId.Type && val1.ObjId.ID == val2.ObjId.ID)
+				// Only == and != are supported; any other operator returns false, as for text.
+				var same = val1.ObjId.Type == val2.ObjId.Type && val1.ObjId.ID == val2.ObjId.ID;
+				if (functionSymbol.Equals("==") && same)
 				{
+                    return true;
+                }
+                else if (functionSymbol.Equals("!=") && !same)
+                {
                     return true;
                 }
                 else

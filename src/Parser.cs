@@ -78,8 +78,8 @@ namespace MfOaBoolExpParser
                 } else if (insideLiteralString && exp[i] == '"')
                 {
                     insideLiteralString = false;
-                    // The stored literal keeps its escape sequences as written; they are not
-                    // unescaped.
+                    // The stored literal keeps its escape sequences as written; a text value is
+                    // unescaped when it is compared, and Matches unescapes its pattern itself.
                     String literalString = exp.Substring(lastInLiteral + 1, i - lastInLiteral - 1);
 
                     parsedExp += "S" + stringLitSeq++;
@@ -107,14 +107,15 @@ namespace MfOaBoolExpParser
             bool insideVariable = false;
             int lastInVariable = 0;
             String parsedExp = "";
-            for (int i = 0; i < exp.Length; ++i)
+            // The loop runs one place past the end, so a $name that ends the string is closed too.
+            for (int i = 0; i <= exp.Length; ++i)
             {
-                if (!insideVariable && exp[i] == '$')
+                if (!insideVariable && i < exp.Length && exp[i] == '$')
                 {
                     insideVariable = true;
                     lastInVariable = i;
                 }
-                else if (insideVariable && !char.IsLetterOrDigit(exp[i]) && exp[i] != '_')
+                else if (insideVariable && (i == exp.Length || !char.IsLetterOrDigit(exp[i]) && exp[i] != '_'))
                 {
                     insideVariable = false;
                     String variableName = exp.Substring(lastInVariable+1, i - lastInVariable-1);
@@ -131,17 +132,12 @@ namespace MfOaBoolExpParser
                         variableTerms.Add(new VariableTerm(variableName));
                     }
                     // Steps back so the character that ended the name is copied on the next pass.
-                    // Because of this, a $name that ends the string is never closed and throws.
                     --i;
                 }
-                else if (!insideVariable)
+                else if (!insideVariable && i < exp.Length)
                 {
                     parsedExp += exp[i].ToString();
                 }
-            }
-
-            if (insideVariable) {
-                throw new MfObjectAnalyzerParserException("Unclosed variable term.");
             }
 
             return parsedExp;        
@@ -375,13 +371,16 @@ namespace MfOaBoolExpParser
                     }
                     if (added == false)
                     {
-                        // Skipped when empty, since adding a variable to an empty list would
-                        // create rows that were never tested.
+                        // Each list is skipped when empty, since adding a variable to an empty
+                        // list would create rows that were never tested.
                         if (satisfyingCombinations.Count > 0)
                         {
                             AddNewVariableAssignmentToCombinations(ref satisfyingCombinations, va);
                         }
-                        AddNewVariableAssignmentToCombinations(ref remainingCombinations, va);
+                        if (remainingCombinations.Count > 0)
+                        {
+                            AddNewVariableAssignmentToCombinations(ref remainingCombinations, va);
+                        }
                     }
                 }
             } else {
