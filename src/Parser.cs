@@ -371,8 +371,8 @@ namespace MfOaBoolExpParser
                     }
                     if (added == false)
                     {
-                        // Each list is skipped when empty, since adding a variable to an empty
-                        // list would create rows that were never tested.
+                        // Skipped when empty, since adding a variable to an empty list would
+                        // create rows that were never tested.
                         if (satisfyingCombinations.Count > 0)
                         {
                             AddNewVariableAssignmentToCombinations(ref satisfyingCombinations, va);
