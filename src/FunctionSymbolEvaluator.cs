@@ -428,8 +428,11 @@ namespace MfOaBoolExpParser
             MetadataSuggestion mds2)
         {
 
-            // mds1 must be non-null. A variable with no value reaches this point as null and
-            // causes a NullReferenceException instead of a parser exception.
+            // A variable with no value reaches this point as null.
+            if (mds1 == null || mds2 == null)
+            {
+                throw new MfObjectAnalyzerParserException($"Missing value for infix Boolean function {functionSymbol}.");
+            }
             Type mdsType = mds1.GetType();
 
 			// If we find both arguments but they are not compatible,
@@ -718,8 +721,8 @@ namespace MfOaBoolExpParser
 						    throw new MfObjectAnalyzerParserException($"No value for token {termReference}.");
                         
                         // A variable that has an assignment but no value is passed as a
-                        // contextual-variable argument holding its name. Built-in functions that
-                        // require a metadata suggestion then reject it.
+                        // contextual-variable argument holding its name; HasSomeValue reads it as
+                        // no value, the other built-in functions reject it.
                         if(vva.ValueOrNull == null)
                             functionArgs.Add(new LiteralSpecialOrMdsValue(vva.Name, special: true));
                         else
@@ -808,14 +811,13 @@ namespace MfOaBoolExpParser
                 //
                 LiteralSpecialOrMdsValue arg1 = arguments[0];
 
-                if (arg1.Type != OaBoolExpParser.LiteralSpecialOrMdsValueType.MetadataSuggestion)
+                if (arg1.Type == OaBoolExpParser.LiteralSpecialOrMdsValueType.StringLiteral)
                 {
                     throw new MfObjectAnalyzerParserException($"Wrong kind of argument for the function {functionName}. Expecting evaluated MetadataSuggestion type.");
                 }
 
-                // A variable without a value never arrives here as a null suggestion, because it
-                // is turned into a contextual-variable argument and rejected by the type check
-                // above, so this branch is true whenever it is reached.
+                // A variable without a value arrives as a contextual-variable argument, whose
+                // suggestion is null.
                 if(arg1.MetadataSuggestionValue != null)
                 {
                     return true;

@@ -68,9 +68,7 @@ namespace MfOaBoolExpParser
                     lastInLiteral = i;
                 } else if (insideLiteralString && exp[i] == '\\')
                 {
-                    // Reads exp[i+1] with no bounds check. A backslash as the last character
-                    // throws IndexOutOfRange rather than the parser exception.
-                    if (exp[i+1] != '\\' && exp[i+1] != '"') {
+                    if (i+1 == exp.Length || exp[i+1] != '\\' && exp[i+1] != '"') {
                         throw new MfObjectAnalyzerParserException("Bad literal string escape sequence (at char " + i + ", starting from \"" + exp.Substring(lastInLiteral) 
                             + "\"); the only allowed escape sequences are \"\\\\\" and \"\\\"\".");
                     }

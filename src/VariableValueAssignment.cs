@@ -66,7 +66,7 @@ namespace MfOaBoolExpParser
                     return assignment;
                 }
             }
-            throw new Exception("Parse Error: Undefined variable reference for $" + name + ".");
+            throw new MfObjectAnalyzerParserException("Parse Error: Undefined variable reference for $" + name + ".");
         }
     }
 

@@ -7,9 +7,10 @@ namespace MfOaBoolExpParser.Tests
     public class BuiltInFunctionTests
     {
         [Fact]
-        public void HasSomeValue_IsTrueForAVariableWithAValue()
+        public void HasSomeValue_TellsWhetherTheVariableHasAValue()
         {
             Assert.True(Run("HasSomeValue($a)", null, out _, out _, Var("a", Text("x"))));
+            Assert.False(Run("HasSomeValue($f)", null, out _, out _, new VariableAssignment("f", VariableType.ContextualFunctionRefVariable)));
         }
 
         [Theory]
@@ -31,7 +32,6 @@ namespace MfOaBoolExpParser.Tests
 
         [Theory]
         [InlineData("HasSomeValue($t, $t)")]
-        [InlineData("HasSomeValue($f)")]
         [InlineData("Matches($t)")]
         [InlineData("Matches($n, \"1\")")]
         [InlineData("Matches($t, \"x\", \"soon\")")]

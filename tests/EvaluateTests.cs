@@ -60,6 +60,10 @@ namespace MfOaBoolExpParser.Tests
             Assert.Throws<MfObjectAnalyzerParserException>(() => new VariableAssignment("a-b"));
             Assert.Throws<MfObjectAnalyzerParserException>(
                 () => new VariableAssignment("f", VariableType.ContextualFunctionRefVariable).AddValue(Text("x")));
+            // A variable with no value, or with no assignment, compared with another variable.
+            Assert.Throws<MfObjectAnalyzerParserException>(
+                () => Satisfying("$a == $f", Var("a", Text("x")), new VariableAssignment("f", VariableType.ContextualFunctionRefVariable)));
+            Assert.Throws<MfObjectAnalyzerParserException>(() => Satisfying("$a == $b", Var("a", Text("x"))));
         }
 
         public static IEnumerable<object[]> BadOperands => new[]
