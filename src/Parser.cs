@@ -11,7 +11,7 @@ using OaBoolExpParser;
 namespace MfOaBoolExpParser
 {
     [ExcludeFromCodeCoverage]
-    internal static class TopologicalVersion
+    internal static class BuildVersion
     {
 
         public const int MAJOR = 25;
