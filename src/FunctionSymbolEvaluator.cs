@@ -402,10 +402,10 @@ namespace MfOaBoolExpParser
                     var objType = int.Parse(IDs[0], CultureInfo.InvariantCulture);
                     var objID = int.Parse(IDs[1], CultureInfo.InvariantCulture);
 
-                    var objVer = new ObjID();
-                    objVer.Type = objType;
-                    objVer.ID = objID;
-                    mdsValue = new VaultReferenceMetadataSuggestion("foo", objVer, 1.0);
+                    var objId = new ObjID();
+                    objId.Type = objType;
+                    objId.ID = objID;
+                    mdsValue = new VaultReferenceMetadataSuggestion("foo", objId, 1.0);
                 }
                 catch (Exception ex)
                 {
@@ -798,7 +798,7 @@ namespace MfOaBoolExpParser
             // Boolean function + mdsvalue type for the function.
             if (functionName.Equals(functionNameHasSomeValue))
             {
-                // This hack is needed for the slaveted functions which are
+                // This hack is needed for the built-in functions which are
                 // assumed to be known. Other than these functions should
                 // be evaluated before the Boolean expression evaluation,
                 // and corresponding terms must be created in the OaBoolExpParser
@@ -831,7 +831,7 @@ namespace MfOaBoolExpParser
             // A special function assigned for the proof-of-concept tests
             if (functionName.Equals(functionNameMatches))
             {
-                // This hack is needed for the slaveted functions which are
+                // This hack is needed for the built-in functions which are
                 // assumed to be known. Other than these functions should
                 // be evaluated before the Boolean expression evaluation,
                 // and corresponding terms must be created in the OaBoolExpParser
@@ -894,7 +894,7 @@ namespace MfOaBoolExpParser
             // Boolean function + mdsvalue args
             if (functionName.Equals(functionNameHasConfidenceGe))
             {
-                // This hack is needed for the slaveted functions which are
+                // This hack is needed for the built-in functions which are
                 // assumed to be known. Other than these functions should
                 // be evaluated before the Boolean expression evaluation,
                 // and corresponding terms must be created in the OaBoolExpParser

@@ -340,14 +340,14 @@ namespace MfOaBoolExpParser
             }
 
 
-            Boolean added1 = false;
+            Boolean anySatisfying = false;
 
             satisfyingCombinations = new List<VariableValueList>();
             remainingCombinations  = new List<VariableValueList>();
             foreach (VariableValueList combination in variableValues) {
                 if (EvaluateCombination(combination, evaluatorImpl)) {
                     satisfyingCombinations.Add(combination);
-                    added1 = true;
+                    anySatisfying = true;
                 } else {
                     remainingCombinations.Add(combination);
                 }
@@ -384,7 +384,7 @@ namespace MfOaBoolExpParser
             } else {
                 satisfyingCombinations = null;
             }
-            return added1;
+            return anySatisfying;
         }
 
 
@@ -393,20 +393,20 @@ namespace MfOaBoolExpParser
         /// place. With several values, each row is cloned once per value. An empty list is seeded
         /// first, so a single or function variable creates one row.
         /// </summary>
-        private void AddNewVariableAssignmentToCombinations(ref List<VariableValueList> satisfyingCombinations, VariableAssignment va)
+        private void AddNewVariableAssignmentToCombinations(ref List<VariableValueList> combinations, VariableAssignment va)
         {
             var numberOfValues = va.Values.Count;
             if (va.VariableType == VariableType.ContextualFunctionRefVariable || numberOfValues == 1) {
 
                 // in here "1" is interpreted as "if there is only one value, then use it" - process ALL combination rows
 
-                if (satisfyingCombinations.Count == 0) 
+                if (combinations.Count == 0) 
                 {
                     VariableValueList list = new VariableValueList();
-                    satisfyingCombinations.Add(list);
+                    combinations.Add(list);
                 }
 
-                foreach (var combination in satisfyingCombinations)
+                foreach (var combination in combinations)
                 {
                     if (va.VariableType == VariableType.ContextualFunctionRefVariable)
                     {
@@ -420,13 +420,13 @@ namespace MfOaBoolExpParser
                 return;
             }
 
-            if (satisfyingCombinations.Count == 0)
+            if (combinations.Count == 0)
             {
                 foreach (var sug in va.Values)
                 {
                     VariableValueList list = new VariableValueList();
                     list.assignments.Add(new VariableValueAssignment(va.Name, sug));
-                    satisfyingCombinations.Add(list);
+                    combinations.Add(list);
                 }
                 return;
             }
@@ -436,7 +436,7 @@ namespace MfOaBoolExpParser
             foreach (var sug in va.Values) 
             {
                 List<VariableValueList> currentTempCombinations = new List<VariableValueList>();
-                foreach (var combination in satisfyingCombinations)
+                foreach (var combination in combinations)
                 {
                     VariableValueList list = new VariableValueList();
                     foreach (var assignment in combination.assignments)
@@ -457,7 +457,7 @@ namespace MfOaBoolExpParser
                         combs.Add(combination);
                     }
             }
-            satisfyingCombinations = combs;
+            combinations = combs;
         }
 
         /// <summary>

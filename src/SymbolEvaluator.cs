@@ -56,12 +56,12 @@ namespace MfOaBoolExpParser
         internal List<InfixFunctionSymbol> GetInfixSymbols(string exp) {
             // Two-char operators are tried before "<" and ">" at each position, so "<=" is never
             // split into "<" and a stray "=".
-            string[] metaOPs = new string[] { "==", "!=", "<=", ">=" };
-            string[] mixedOPs = new string[] { "<", ">" };
+            string[] twoCharOps = new string[] { "==", "!=", "<=", ">=" };
+            string[] oneCharOps = new string[] { "<", ">" };
             List<InfixFunctionSymbol> infixSymbols = new List<InfixFunctionSymbol>();
 
             for (int i = 0; i < exp.Length; ++i) {
-                foreach (String op in metaOPs) {
+                foreach (String op in twoCharOps) {
                     // The i + 1 bound stops an operator in the last position from reading past the
                     // end.
                     if (i + 1 < exp.Length && exp[i] == op[0] && exp[i + 1] == op[1]) {
@@ -85,7 +85,7 @@ namespace MfOaBoolExpParser
                         break;
                     }
                 }
-                foreach (String op in mixedOPs) {
+                foreach (String op in oneCharOps) {
                     if (i + 1 < exp.Length && exp[i] == op[0]) {
                         String leftTerm = GetObjectFromLeft(exp, i);
                         String rightTerm = GetObjectFromRight(exp, i);
