@@ -708,12 +708,12 @@ namespace MfOaBoolExpParser
 					}
 					if (termReference[0] == 'S') {
                         functionArgs.Add(new LiteralSpecialOrMdsValue(StringLiteralTerms[elementIndex].Value));
-                        ((IntelligenceServiceDashboardData)dashboardMessageData).AddMsg("\t\t\t\tStringValue = " + StringLiteralTerms[elementIndex].Value);
+                        dashboardMessageData.AddMsg("\t\t\t\tStringValue = " + StringLiteralTerms[elementIndex].Value);
                     } else if (termReference[0] == 'V') {
 						
                         string varName = VariableTerms[elementIndex].Name;
 
-                        ((IntelligenceServiceDashboardData)dashboardMessageData).AddMsg("\t\t\t\tVarName = " + VariableTerms[elementIndex].Name);
+                        dashboardMessageData.AddMsg("\t\t\t\tVarName = " + VariableTerms[elementIndex].Name);
 
                         VariableValueAssignment vva =
 						    VarValueAssignments.FindAssingmentByName(varName);
@@ -734,7 +734,7 @@ namespace MfOaBoolExpParser
 					}
 				}
 
-                ((IntelligenceServiceDashboardData)dashboardMessageData).AddMsg("\t\t\t\t\tFunctionCall = " + functionName);
+                dashboardMessageData.AddMsg("\t\t\t\t\tFunctionCall = " + functionName);
 
                 // More arguments could be appended to the list if the 
                 // function was dertermined to be non-Boolean.
@@ -878,9 +878,7 @@ namespace MfOaBoolExpParser
                     var dataString = 
                         ((TextValueMetadataSuggestion)arg1.MetadataSuggestionValue).DisplayValue;
                     
-					var ret = CustomRuleMatch(arg2.StringLiteralValue, dataString, timeout);                    
-
-                    return ret;
+					return CustomRuleMatch(arg2.StringLiteralValue, dataString, timeout);
 
                 } catch (Exception ex) {
                     throw new MfObjectAnalyzerParserException(

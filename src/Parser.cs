@@ -260,12 +260,11 @@ namespace MfOaBoolExpParser
                 }
             }
 
-            String parsedExp = expWithFunctionsParsed;
-            DashboardMessageData.AddMsg("Result Precompiled expression string: " + parsedExp);
+            DashboardMessageData.AddMsg("Result Precompiled expression string: " + expWithFunctionsParsed);
 
-            PreCompiledExpressionString = parsedExp;
+            PreCompiledExpressionString = expWithFunctionsParsed;
 
-            return parsedExp;
+            return expWithFunctionsParsed;
         }
 
         /// <summary>
